@@ -1,0 +1,6 @@
+public enum Shape
+{
+    Circle,
+    Square,
+    Triangle
+}
