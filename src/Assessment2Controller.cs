@@ -237,6 +237,10 @@ public class Assessment2Controller : MonoBehaviour
             formResult();
 
             ResultText.text = _result;
+            if (_selectedUser == "")
+            {
+                SaveAndContinueButton.gameObject.SetActive(false);
+            }
             ResultPanel.SetActive(true);
             _isAssessmentFinished = true;
         }

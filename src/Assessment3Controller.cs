@@ -62,16 +62,15 @@ public class Assessment3Controller : MonoBehaviour
         _positions[3] = new Vector3(-700f, -400f, 0f);
 
         // Slot k corresponds to index k+1, and each label must match _positions for the same
-        // corner. Indices 3 and 7 place at lower right but are labelled LL, and 4 and 8 at lower
-        // left are labelled LR.
+        // corner.
         _results[0] = LocalizationManager.Localize("Result.UL") + " - ";
         _results[1] = LocalizationManager.Localize("Result.UR") + " - ";
-        _results[2] = LocalizationManager.Localize("Result.LL") + " - ";
-        _results[3] = LocalizationManager.Localize("Result.LR") + " - ";
+        _results[2] = LocalizationManager.Localize("Result.LR") + " - ";
+        _results[3] = LocalizationManager.Localize("Result.LL") + " - ";
         _results[4] = LocalizationManager.Localize("Result.UL") + " - ";
         _results[5] = LocalizationManager.Localize("Result.UR") + " - ";
-        _results[6] = LocalizationManager.Localize("Result.LL") + " - ";
-        _results[7] = LocalizationManager.Localize("Result.LR") + " - ";
+        _results[6] = LocalizationManager.Localize("Result.LR") + " - ";
+        _results[7] = LocalizationManager.Localize("Result.LL") + " - ";
 
 
         _targetRT = Target.GetComponent<RectTransform>();
@@ -105,11 +104,10 @@ public class Assessment3Controller : MonoBehaviour
         // once per tracker sample rather than once per frame.
         if (gazePoint.IsRecent() && gazePoint.Timestamp > _lastGazePoint.Timestamp + float.Epsilon)
         {
-            GazeSpot.transform.position = Smoothify(new Vector3(gazePoint.Screen.x, gazePoint.Screen.y, 0));
+            Vector2 smoothPoint = Smoothify(new Vector3(gazePoint.Screen.x, gazePoint.Screen.y, 0));
+            GazeSpot.transform.position = smoothPoint;
 
-            // Smoothify is called a second time on the same sample here, which moves the smoothing
-            // history forward twice per sample.
-            Vector2 localMousePosition = _targetRT.InverseTransformPoint(Smoothify(new Vector2(gazePoint.Screen.x, gazePoint.Screen.y)));
+            Vector2 localMousePosition = _targetRT.InverseTransformPoint(smoothPoint);
             if (_targetRT.rect.Contains(localMousePosition))
             {
                 if (!_isInside)
@@ -162,6 +160,7 @@ public class Assessment3Controller : MonoBehaviour
     {
         StartPanel.SetActive(false);
         _isAssessmentStarted = true;
+        _startTurnTime = Time.time;
     }
 
     /// <summary>
