@@ -127,7 +127,8 @@ public class ScenesTests
     {
         string dir = UserDir(true);
         Load("Assessment2", "selectedUser=ann", "userProfileDir=" + dir);
-        int redEasy = Cells(IsTarget()).First(cell => GameObject.Find("CellGrid").transform.GetChild(cell).GetComponent<Image>().color.Equals(new Color(1, 0, 0)));
+        Func<Image, bool> isTarget = IsTarget();
+        int redEasy = Cells(cell => isTarget(cell) && cell.color.Equals(new Color(1, 0, 0)))[0];
         Run("click Start", "cell " + redEasy, "click Done");
         string result = Text("ResultText");
         Assert.Contains("Hit rate : 3%\n\nLeft eye\nEasy 20%, Moderate 0%, Difficult 0%\n\nRight eye\nEasy 0%,", result);
