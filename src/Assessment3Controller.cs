@@ -78,8 +78,8 @@ public class Assessment3Controller : MonoBehaviour
 
         _currentTurn = 1;
         _currentIndex = -1;
-        SetupTurn(_currentTurn)
-;    }
+        SetupTurn(_currentTurn);
+    }
 
     // Update is called once per frame
     void Update()
