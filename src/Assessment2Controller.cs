@@ -260,9 +260,8 @@ public class Assessment2Controller : MonoBehaviour
     /// </summary>
     void formResult()
     {
-        _result = "";
-        float _totalDuration = Time.time - _startTime;
-        _result = LocalizationManager.Localize("Result.CompletionTime") + " : " + _totalDuration.ToString("F1") + LocalizationManager.Localize("Result.Seconds") + "\n";
+        float totalDuration = Time.time - _startTime;
+        _result = LocalizationManager.Localize("Result.CompletionTime") + " : " + totalDuration.ToString("F1") + LocalizationManager.Localize("Result.Seconds") + "\n";
         _result += LocalizationManager.Localize("Result.HitRate") + " : " + ((float)_hitCount / _totalTargets * 100).ToString("F0") + "%\n\n";
 
         _result += LocalizationManager.Localize("Setting.LeftEye") + "\n";

@@ -121,11 +121,11 @@ public class Assessment3Controller : MonoBehaviour
                 // resets entry, so the gaze time must be continuous.
                 if (Time.time - _startGazeTime >= DwellTime)
                 {
-                    float _turnDuration = Time.time - _startTurnTime;
+                    float turnDuration = Time.time - _startTurnTime;
                     _audioSource.Play();
                     // The elapsed time runs from the turn start, not from entry, so it includes
                     // the search time.
-                    _results[(_currentIndex - 1)] += _turnDuration.ToString("F1") + " seconds\n";
+                    _results[_currentIndex - 1] += turnDuration.ToString("F1") + " seconds\n";
 
                     if (_currentTurn != 8)
                     {
