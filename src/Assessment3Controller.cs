@@ -35,7 +35,7 @@ public class Assessment3Controller : MonoBehaviour
     private AudioSource _audioSource;
     private Vector3[] _positions = new Vector3[4];
     private RectTransform _targetRT;
-    private Tobii.Gaming.GazePoint _lastGazePoint;
+    private GazePoint _lastGazePoint;
     private Quaternion _originalRotation;
 
     // Start is called before the first frame update
@@ -98,7 +98,7 @@ public class Assessment3Controller : MonoBehaviour
         if (_isAssessmentFinished)
             return;
 
-        Tobii.Gaming.GazePoint gazePoint = Tobii.Gaming.TobiiAPI.GetGazePoint();
+        GazePoint gazePoint = TobiiAPI.GetGazePoint();
 
         // Only new, recent gaze samples are processed, so the dwell check and smoothing advance
         // once per tracker sample rather than once per frame.

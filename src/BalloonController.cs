@@ -18,7 +18,7 @@ public class BalloonController : MonoBehaviour
     private bool _startGame, _timeIsUp, _hasHistoricPoint;
     private float _spawnStartTime, _startTime, _playTime;
     private Vector3 _historicPoint;
-    private Tobii.Gaming.GazePoint _lastGazePoint;
+    private GazePoint _lastGazePoint;
     private AudioSource _audioSource;
 
     // Start is called before the first frame update
@@ -41,7 +41,7 @@ public class BalloonController : MonoBehaviour
     void Update()
     {
         // The gaze spot keeps following the gaze even before start and after time is up.
-        Tobii.Gaming.GazePoint gazePoint = Tobii.Gaming.TobiiAPI.GetGazePoint();
+        GazePoint gazePoint = TobiiAPI.GetGazePoint();
 
         if (gazePoint.IsRecent() && gazePoint.Timestamp > _lastGazePoint.Timestamp + float.Epsilon)
         {
