@@ -107,8 +107,8 @@ public class Assessment3Controller : MonoBehaviour
             Vector2 smoothPoint = Smoothify(new Vector3(gazePoint.Screen.x, gazePoint.Screen.y, 0));
             GazeSpot.transform.position = smoothPoint;
 
-            Vector2 localMousePosition = _targetRT.InverseTransformPoint(smoothPoint);
-            if (_targetRT.rect.Contains(localMousePosition))
+            Vector2 localGazePoint = _targetRT.InverseTransformPoint(smoothPoint);
+            if (_targetRT.rect.Contains(localGazePoint))
             {
                 if (!_isInside)
                 {

@@ -16,7 +16,7 @@ public class BalloonController : MonoBehaviour
     public float FilterSmoothingFactor = 0.7f;
 
     private bool _startGame, _timeIsUp, _hasHistoricPoint;
-    private float _spawnStartTime, _startTime, _playTime;
+    private float _timeSinceSpawn, _startTime, _playTime;
     private Vector3 _historicPoint;
     private GazePoint _lastGazePoint;
     private AudioSource _audioSource;
@@ -29,7 +29,7 @@ public class BalloonController : MonoBehaviour
         _hasHistoricPoint = false;
         // Starts at 1 so that a balloon appears soon after start whenever SpawnInterval is 1 or
         // less.
-        _spawnStartTime = 1.0f;
+        _timeSinceSpawn = 1.0f;
         _playTime = PlayerPrefs.GetInt("playTime");
         _audioSource = GetComponent<AudioSource>();
 
@@ -81,8 +81,8 @@ public class BalloonController : MonoBehaviour
         if (!_startGame)
             return;
 
-        _spawnStartTime += Time.deltaTime;
-        if (_spawnStartTime >= SpawnInterval)
+        _timeSinceSpawn += Time.deltaTime;
+        if (_timeSinceSpawn >= SpawnInterval)
         {
             SpawnNewBalloon();
         }
@@ -96,7 +96,7 @@ public class BalloonController : MonoBehaviour
         newBalloon.transform.localScale = new Vector3(1.2f, 1.2f, 1.2f);
         newBalloon.transform.localPosition = new Vector3(Random.Range(-800f, 800f), -600, 0);
         // Resetting the timer here means the balloon interval counts from the last spawn.
-        _spawnStartTime = 0;
+        _timeSinceSpawn = 0;
     }
     private Vector2 Smoothify(Vector3 point)
     {
